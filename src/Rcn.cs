@@ -514,6 +514,7 @@ namespace CalvoTia.RC
             }
 
 			byte[] buf = m.ToArray();
+			ImgFmt = ImageFormat.Png.Guid;
 
 			if(ImgFmt == ImageFormat.Wmf.Guid)
 				status = rtf.WriteRtfMetafile(buf, width, height, xsiz, ysiz);
