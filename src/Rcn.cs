@@ -820,7 +820,7 @@ namespace CalvoTia.RC
 
 			if(LinkText == null || LinkText.Length == 0) return(false);
 
-			if(!CheckState("RcgInsertMergeField", 0, OFLAG_IN_TEXT | OFLAG_IN_HDR_FTR | OFLAG_IN_CELL_TEXT, 0)) return(false);
+			if(!CheckState("RcgInsertHyperlink", 0, OFLAG_IN_TEXT | OFLAG_IN_HDR_FTR | OFLAG_IN_CELL_TEXT, 0)) return(false);
 
 			if(!rtf.BeginRtfGroup()) return(false);
 			if(!rtf.WriteRtfControl("field", 0, 0)) return(false);
@@ -834,7 +834,7 @@ namespace CalvoTia.RC
 			if(IsLocal)
 				mark += ("\\l " + DblQuote + target + DblQuote);
 			else
-				mark += ("href=" + DblQuote + target + DblQuote);
+				mark += (DblQuote + target + DblQuote);
 
 			rtf.WriteRtfText(mark, mark.Length);
 
@@ -3036,7 +3036,7 @@ namespace CalvoTia.RC
 			string Title = "";
 
 			//---------------------------------------
-			if(!eval) CheckEval(false, "donthave", "");
+			if(eval) CheckEval(false, "donthave", "");
 
 			//---------------------------------------
 			if(!eval)

@@ -20,7 +20,7 @@ namespace CalvoTia.RC.Tests
 			string rtf = rcn.RcgGetData().Replace("\r\n", "");
 			Assert.Contains(@"See{{\super *}{\footnote{\super *}Note.}}{\*\bkmkstart mark}", rtf);
 			Assert.Contains(@"{\field\fldlock{\fldinst MERGEFIELD Name}{\fldrslt Joe}}{\*\bkmkend mark}", rtf);
-			Assert.Contains(@"{\field\fldlock{\fldinst HYPERLINK href=""http://www.example.org/""}{\fldrslt site}}", rtf);
+			Assert.Contains(@"{\field\fldlock{\fldinst HYPERLINK ""http://www.example.org/""}{\fldrslt site}}", rtf);
 			Assert.Contains(@"{\field\fldedit{\fldinst TOC \\o ""2-4"" }{\fldrslt Update this field", rtf);
 		}
 
@@ -52,6 +52,18 @@ namespace CalvoTia.RC.Tests
 			Assert.Contains(@"TOC \\o ""3-3""", rtf);
 			Assert.DoesNotContain("data", rtf);
 			Assert.DoesNotContain("target", rtf);
+		}
+
+		[Fact]
+		public void HyperlinkOutOfOrderNamesItself()
+		{
+			Rcn rcn = Boxes.NewRcn();
+			rcn.RcgBeginStyleSheet();
+			rcn.RcgSetFlags(true, Rcn.RFLAG_RETURN_MSG_ID);
+
+			Assert.False(rcn.RcgInsertHyperlink("site", false, "http://www.example.org/"));
+			rcn.RcgGetLastMessage(out _, out string function);
+			Assert.Equal("RcgInsertHyperlink", function);
 		}
 	}
 }

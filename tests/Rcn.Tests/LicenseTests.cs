@@ -24,6 +24,28 @@ namespace CalvoTia.RC.Tests
 		}
 
 		[Fact]
+		public void TrialNoticeCountsDownFromTheTrialStart()
+		{
+			const string path = @"Software\CalvoTia\Rcn8\Eval";
+			object before;
+			using (RegistryKey key = Registry.CurrentUser.CreateSubKey(path))
+			{
+				before = key.GetValue("Date");
+				key.SetValue("Date", DateTime.Today.AddDays(-3).Ticks);
+			}
+			try
+			{
+				var boxes = Boxes.Run(() => { for (int i = 0; i < 3; i++) new Rcn(); });
+				Assert.Equal("EVALUATION DAYS REMAINING: 12", Assert.Single(boxes).Caption);
+			}
+			finally
+			{
+				using (RegistryKey key = Registry.CurrentUser.CreateSubKey(path))
+					key.SetValue("Date", before ?? DateTime.Today.Ticks);
+			}
+		}
+
+		[Fact]
 		public void ServerOrShortKeyIsRefusedWithoutABox()
 		{
 			int server = 0, shortKey = 0;
