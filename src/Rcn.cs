@@ -409,7 +409,7 @@ namespace CalvoTia.RC
 			{
 				image = Image.FromFile(file);
 			}
-			catch(System.OutOfMemoryException e)
+			catch(Exception e)
 			{
 				return(false);
 			}
@@ -457,7 +457,7 @@ namespace CalvoTia.RC
 			else
 			{
 				ysiz = MulDiv(image.Height, FRAME_DIST_FROM_MARGIN, ScrResY);
-                xsiz = MulDiv(image.Width, FRAME_DIST_FROM_MARGIN, ScrResY);
+                xsiz = MulDiv(image.Width, FRAME_DIST_FROM_MARGIN, ScrResX);
 			}
 
 			if(width  < 1) width  = xsiz;
@@ -495,7 +495,7 @@ namespace CalvoTia.RC
 			else
 			{
 				ysiz = MulDiv(image.Height, FRAME_DIST_FROM_MARGIN, ScrResY);
-				xsiz = MulDiv(image.Width,  FRAME_DIST_FROM_MARGIN, ScrResY);
+				xsiz = MulDiv(image.Width,  FRAME_DIST_FROM_MARGIN, ScrResX);
 			}
 
 			if(width  < 1) width  = xsiz;
@@ -2041,6 +2041,7 @@ namespace CalvoTia.RC
                 }
                 catch(Exception e)
                 {
+                    try { OutFile.Close(); } catch(Exception) { }
                     return(false);
                 }
             }
@@ -2207,7 +2208,7 @@ namespace CalvoTia.RC
 			InputStream = null;
 			if((InputStream = new StreamReader(InpFile)) != null)
 				{
-				if(size != InputStream.Read(strArray, 0, size)) return (false);
+				if(size != InputStream.Read(strArray, 0, size)) { InputStream.Close(); return (false); }
 				pSign = new string(strArray, 0, size);
 				InputStream.Close();
 				return (true);

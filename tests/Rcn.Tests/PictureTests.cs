@@ -101,11 +101,12 @@ namespace CalvoTia.RC.Tests
 		}
 
 		[Fact]
-		public void FileThatIsNotAPictureIsRefused()
+		public void FileThatIsNotAPictureOrIsMissingIsRefused()
 		{
 			Rcn rcn = Boxes.NewRcn();
 
 			Assert.False(rcn.RcgInsertPictFile(BytesFile(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }), 0, 0, false));
+			Assert.False(rcn.RcgInsertPictFile(Path.Combine(Path.GetTempPath(), "no-such-picture.png"), 0, 0, false));
 			Assert.DoesNotContain(@"\pict", rcn.RcgGetData());
 		}
 	}
